@@ -81,8 +81,9 @@ namespace TransferUtility.UI
                 int height = (int)(image.Height * AutoScaleDimensions.Height / 96.0);
                 Bitmap bitmap = new Bitmap(width, height);
                 // Copies the source DPI metadata so the resized bitmap is not re-scaled when
-                // drawn.
-                bitmap.SetResolution(image.HorizontalResolution, image.VerticalResolution);
+                // drawn. Under Mono an icon's bitmap has no resolution, which SetResolution refuses.
+                if (image.HorizontalResolution > 0 && image.VerticalResolution > 0)
+                    bitmap.SetResolution(image.HorizontalResolution, image.VerticalResolution);
                 using (Graphics g = Graphics.FromImage(bitmap))
                 {
                     g.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
