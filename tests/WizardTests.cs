@@ -1,3 +1,7 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using TransferUtility.UI;
 using Xunit;
@@ -26,6 +30,106 @@ namespace TransferUtility.Tests
                 Assert.Equal(TransferTo.eRC, wizard.TransferOption);
                 Assert.True(wizard.GetStep("Step2").Visible);
             }
+        }
+
+        [Fact]
+        public void SignsInToTheDesktopFolderAndTheServerInBothDirections()
+        {
+            using (TestStores stores = new TestStores())
+            {
+                TestStores.Store(stores.DesktopFolder).CreateLibrary("OnDesktop", Guid.NewGuid());
+                TestStores.Store(stores.VaultFolder).CreateLibrary("OnServer", Guid.NewGuid());
+
+                foreach (bool toDC in new[] { false, true })
+                {
+                    using (WizardFrame wizard = OpenOnLibraries(stores, toDC))
+                    {
+                        Assert.True(wizard.GetStep("Step3").Visible);
+                        Assert.Equal(new[] { toDC ? "OnServer" : "OnDesktop" }, wizard.TransferCMD.GetSourceUserLibsInfo().Keys);
+                        Assert.Equal(new[] { toDC ? "OnDesktop" : "OnServer" }, wizard.TransferCMD.GetDestUserLibsInfo().Keys);
+                        wizard.Close();
+                    }
+                }
+            }
+        }
+
+        [Fact]
+        public void ListsUserLibrariesAndUnchecksThoseTheDestinationHolds()
+        {
+            using (TestStores stores = new TestStores())
+            {
+                Guid taken = Guid.NewGuid();
+                TestStores.Store(stores.VaultFolder).CreateLibrary("SameName", Guid.NewGuid());
+                TestStores.Store(stores.VaultFolder).CreateLibrary("Other", taken);
+                var desktop = TestStores.Store(stores.DesktopFolder);
+                desktop.CreateLibrary("Fresh", Guid.NewGuid());
+                desktop.CreateLibrary("SameName", Guid.NewGuid());
+                desktop.CreateLibrary("SameGuid", taken);
+                desktop.CreateLibrary("Standard", new Guid("7c4b738e-bdd6-4b6b-8700-5bf288a284c0"));
+                desktop.CreateLibrary("Legacy", Guid.NewGuid());
+                string legacy = Path.Combine(stores.DesktopFolder, "Legacy.xml");
+                File.WriteAllText(legacy, File.ReadAllText(legacy).Replace("<UnmigratedLegacy>false", "<UnmigratedLegacy>true"));
+
+                using (WizardFrame wizard = OpenOnLibraries(stores, false))
+                {
+                    ListView list = (ListView)wizard.GetStep("Step3").Controls["lstSourceLibs"];
+                    var items = list.Items.Cast<ListViewItem>().ToDictionary(i => i.Name, i => i.Checked);
+                    Assert.Equal(new[] { "Fresh", "SameGuid", "SameName" }, items.Keys.OrderBy(k => k));
+                    Assert.True(items["Fresh"]);
+                    Assert.False(items["SameName"]);
+                    Assert.False(items["SameGuid"]);
+                    wizard.Close();
+                }
+            }
+        }
+
+        [Fact]
+        public void TransfersTheSampleLibrariesToTheServer()
+        {
+            using (TestStores stores = new TestStores())
+            {
+                string sample = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "stubs", "sample", "DesktopContent");
+                foreach (string file in Directory.GetFiles(sample))
+                {
+                    File.Copy(file, Path.Combine(stores.DesktopFolder, Path.GetFileName(file)));
+                }
+
+                using (WizardFrame wizard = OpenOnLibraries(stores, false))
+                {
+                    wizard.btnNext.PerformClick();
+                    BaseStep finish = wizard.GetStep("Step4");
+                    Control report = finish.Controls["lnkReport"];
+                    DateTime end = DateTime.Now.AddSeconds(60);
+                    while (!report.Visible && DateTime.Now < end)
+                    {
+                        Application.DoEvents();
+                        Thread.Sleep(10);
+                    }
+
+                    Assert.True(report.Visible);
+                    Assert.Equal(string.Format(wizard.ResourceManager.GetString("TU.TransferResultFinish"), 2, 0), finish.Controls["lblLibraryProgress"].Text);
+                    Assert.Equal(new[] { "Bolts", "BoltsCustom" }, wizard.TransferCMD.GetDestUserLibsInfo().Keys.OrderBy(k => k));
+                    wizard.Close();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Chooses the direction, signs in as Administrator and moves on to the library page.
+        /// </summary>
+        private static WizardFrame OpenOnLibraries(TestStores stores, bool toDC)
+        {
+            WizardFrame wizard = new WizardFrame(null, stores.DesktopFolder, "2025");
+            wizard.Show();
+            ((RadioButton)wizard.GetStep("Step1").Controls[toDC ? "rdoRC2DC" : "rdoDC2RC"]).Checked = true;
+            wizard.btnNext.PerformClick();
+            BaseStep login = wizard.GetStep("Step2");
+            login.Controls["txtUserName"].Text = "Administrator";
+            login.Controls["txtPassword"].Text = "admin";
+            login.Controls["txtServer"].Text = TestStores.HOST;
+            login.Controls["txtDatabase"].Text = TestStores.VAULT;
+            wizard.btnNext.PerformClick();
+            return wizard;
         }
     }
 }
