@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using TransferUtility.UI;
@@ -109,6 +111,25 @@ namespace TransferUtility.Tests
                     Assert.True(report.Visible);
                     Assert.Equal(string.Format(wizard.ResourceManager.GetString("TU.TransferResultFinish"), 2, 0), finish.Controls["lblLibraryProgress"].Text);
                     Assert.Equal(new[] { "Bolts", "BoltsCustom" }, wizard.TransferCMD.GetDestUserLibsInfo().Keys.OrderBy(k => k));
+
+                    // The report link hands the log's path to a recording xdg-open, first on PATH.
+                    string opened = Path.Combine(stores.Root, "opened");
+                    string opener = Path.Combine(stores.Root, "xdg-open");
+                    File.WriteAllText(opener, "#!/bin/sh\nprintf '%s' \"$1\" > '" + opened + "'\n");
+                    Process.Start("chmod", "+x '" + opener + "'").WaitForExit();
+                    Environment.SetEnvironmentVariable("PATH", stores.Root + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+                    typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .Invoke(report, new object[] { new LinkLabelLinkClickedEventArgs(((LinkLabel)report).Links[0]) });
+                    end = DateTime.Now.AddSeconds(10);
+                    while (!File.Exists(opened) && DateTime.Now < end)
+                    {
+                        Thread.Sleep(10);
+                    }
+
+                    string log = File.ReadAllText(opened);
+                    Assert.Equal(Path.GetTempPath(), Path.GetDirectoryName(log) + Path.DirectorySeparatorChar);
+                    Assert.Contains("BoltsCustom", File.ReadAllText(log));
+                    Assert.True(finish.Visible);
                     wizard.Close();
                 }
             }

@@ -340,9 +340,13 @@ namespace TransferUtility.UI
 
         private void lnkReport_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            // UseShellExecute opens the log with the program associated with its file type; .NET 8
-            // defaults this to false.
-            Process.Start(new ProcessStartInfo(m_runResult.LogFilePath) { UseShellExecute = true });
+            // On Windows, UseShellExecute opens the log with the program associated with its file
+            // type; .NET 8 defaults this to false. Mono on Linux has no shell open, so there the
+            // log's path goes to xdg-open.
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+                Process.Start(new ProcessStartInfo("xdg-open", "\"" + m_runResult.LogFilePath + "\"") { UseShellExecute = false });
+            else
+                Process.Start(new ProcessStartInfo(m_runResult.LogFilePath) { UseShellExecute = true });
         }
 
         /// <summary>
