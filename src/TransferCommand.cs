@@ -735,7 +735,7 @@ namespace TransferUtility
                                         //write family index aspect to appropriate byte array                                        
                                         MemoryStream newStream = new MemoryStream();
                                         xmlser.Serialize(newStream, famIndex);
-                                        aspectData[i] = newStream.GetBuffer();
+                                        aspectData[i] = newStream.ToArray();
                                         newStream.Close();
                                         newStream = null;
                                     }
@@ -772,7 +772,7 @@ namespace TransferUtility
                                                 famParams.DomainName = d.Name;
                                                 MemoryStream newStream = new MemoryStream();
                                                 xmlser.Serialize(newStream, famParams);
-                                                aspectData[i] = newStream.GetBuffer();
+                                                aspectData[i] = newStream.ToArray();
                                                 newStream.Close();
                                             }
 

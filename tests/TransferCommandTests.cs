@@ -98,17 +98,34 @@ namespace TransferUtility.Tests
                 AddTwoDomainLibrary(desktop, "Lib");
                 TestStores.AddFamily(desktop, "Lib", shown, Visible, "WrongDomain");
                 TestStores.AddFamily(desktop, "Lib", hidden, Hidden, "Templates", "ClientFamilyRevision=\"1\"");
+                // Aspects longer than one write of the serializer are written back without padding.
+                Guid indexed = Guid.NewGuid();
+                string category = string.Format("<Category><InternalName>{0}</InternalName></Category>", Visible);
+                string parameter = "<ParameterValues><ParameterValue><ParameterValue /></ParameterValue></ParameterValues>";
+                desktop.AddFamily("Lib", "en-US", indexed, Guid.Empty, indexed, Guid.Empty, true,
+                    new[] { new FamilyAspect { AspectName = "FamilyParameters" }, new FamilyAspect { AspectName = "FamilyIndex" } },
+                    new[]
+                    {
+                        Encoding.UTF8.GetBytes("<FamilyParameters><Category>" + string.Concat(Enumerable.Repeat(category, 100)) + "</Category><DomainName>WrongDomain</DomainName></FamilyParameters>"),
+                        Encoding.UTF8.GetBytes("<FamilyIndex><ParameterIndex>" + string.Concat(Enumerable.Repeat(parameter, 100)) + "</ParameterIndex><resources /></FamilyIndex>")
+                    });
 
                 RunResult result = Run(cmd, new RecordingProgress(), "Lib");
 
                 Assert.Equal(RunResult.TransferResult.eSuccess, result.Result);
                 ISetContent vault = TestStores.Store(stores.VaultFolder);
-                Assert.Equal(new[] { shown }, Array.ConvertAll(vault.GetTOC("Lib", "en-US").Families, f => f.InternalName));
+                Assert.Equal(new[] { shown, indexed }, Array.ConvertAll(vault.GetTOC("Lib", "en-US").Families, f => f.InternalName));
                 byte[] parameters = null, helper = null;
                 vault.GetFamilyAspect("Lib", shown, "FamilyParameters", null, ref parameters);
                 vault.GetFamilyAspect("Lib", shown, "TransferWizardHelper", null, ref helper);
                 Assert.Contains("<DomainName>Parts</DomainName>", Encoding.UTF8.GetString(parameters));
                 Assert.NotNull(helper);
+                foreach (string aspect in new[] { "FamilyParameters", "FamilyIndex" })
+                {
+                    byte[] data = null;
+                    vault.GetFamilyAspect("Lib", indexed, aspect, null, ref data);
+                    Assert.DoesNotContain((byte)0, data);
+                }
             }
         }
 
