@@ -135,6 +135,45 @@ namespace TransferUtility.Tests
             }
         }
 
+        [Fact]
+        public void ARunThatThrowsShowsItsErrorFinishesAsFailedAndCloses()
+        {
+            using (TestStores stores = new TestStores())
+            {
+                TestStores.Store(stores.DesktopFolder).CreateLibrary("Lib", Guid.NewGuid());
+                using (WizardFrame wizard = OpenOnLibraries(stores, false))
+                {
+                    wizard.btnNext.PerformClick();
+                    // The server's library list, read once the libraries are copied, fails to load.
+                    File.WriteAllText(Path.Combine(stores.VaultFolder, "Unreadable.xml"), "");
+                    string error = null;
+                    System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 50 };
+                    closer.Tick += (sender, e) =>
+                    {
+                        foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f != wizard).ToList())
+                        {
+                            error = box.Text;
+                            box.Close();
+                        }
+                    };
+                    closer.Start();
+                    DateTime end = DateTime.Now.AddSeconds(20);
+                    while (wizard.btnCancel.Text != WizardFrame.STRCLOSE && DateTime.Now < end)
+                    {
+                        Application.DoEvents();
+                        Thread.Sleep(10);
+                    }
+                    closer.Stop();
+
+                    Assert.Equal(wizard.ResourceManager.GetString("TU.TransferTitle"), error);
+                    Assert.Equal(WizardFrame.STRCLOSE, wizard.btnCancel.Text);
+                    Assert.False(wizard.GetStep("Step4").Controls["lnkReport"].Visible);
+                    wizard.Close();
+                    Assert.False(wizard.Visible);
+                }
+            }
+        }
+
         /// <summary>
         /// Chooses the direction, signs in as Administrator and moves on to the library page.
         /// </summary>

@@ -81,14 +81,24 @@ namespace TransferUtility.UI
                 this.Invoke(new AsyncCallback(TransferDone), new object[] { result });
                 return;
             }
+            // A run that threw returns no result: its error is shown, and the run ends as failed so
+            // that the page still finishes and can be closed.
+            Task run = (Task)result;
+            if (run.IsFaulted)
+            {
+                m_runResult = new RunResult { Result = RunResult.TransferResult.eFail };
+                Exception ex = run.Exception.InnerException;
+                if (!HandleKnownException(ex))
+                    MessageBox.Show(string.Format(Wizard.ResourceManager.GetString("TU.UnknownEx"), ex.Message), Wizard.ResourceManager.GetString("TU.TransferTitle"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
             SetFinishState();
         }
 
         private delegate void VoidDelegate();
 
         /// <summary>
-        /// Shows the final counts and switches Cancel to Close; it is reached after Run returns, so
-        /// m_runResult is expected to be set.
+        /// Shows the final counts and switches Cancel to Close; it is reached after Run returns or
+        /// throws, and TransferDone has set m_runResult either way.
         /// </summary>
         public void SetFinishState()
         {
@@ -119,7 +129,7 @@ namespace TransferUtility.UI
             Wizard.btnBack.Enabled = false;
             Wizard.btnNext.Enabled = false;
             this.lblFamilyProgress.Visible = false;
-            this.lnkReport.Visible = true;
+            this.lnkReport.Visible = m_runResult.LogFilePath != null; // a run that threw names no log
             Wizard.SetupHelpID("CC_LibraryTransferGuide_Finish_Page");
         }
 
