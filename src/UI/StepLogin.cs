@@ -193,9 +193,13 @@ namespace TransferUtility.UI
                 catch (Exception ex)
                 {
                     // Known errors have already been shown to the user, so cancelling keeps the
-                    // wizard on this page. Unknown errors are rethrown unchanged.
+                    // wizard on this page, with Next enabled again for a retry. Unknown errors are
+                    // rethrown unchanged.
                     if (HandleKnownException(ex))
+                    {
                         sea.Cancel = true;
+                        this.Wizard.btnNext.Enabled = NextEnabled();
+                    }
                     else
                         throw;
                 }
