@@ -237,7 +237,7 @@ namespace TransferUtility.UI
 
             // The indexer throws KeyNotFoundException for an unknown name, so that reaches the
             // caller before the null check below.
-            BaseStep newStep = (BaseStep)steps[name];
+            BaseStep newStep = steps[name];
 
             if (newStep == null)
             {
@@ -319,22 +319,18 @@ namespace TransferUtility.UI
 
         private void HandleUnhandledException(Exception ex)
         {
-            string message = null;
-
-            message = ex.Message;
-
-            MessageBox.Show(string.Format(m_res.GetString("TU.UnknownEx"), message),
+            MessageBox.Show(string.Format(m_res.GetString("TU.UnknownEx"), ex.Message),
                                             m_res.GetString("TU.TransferTitle"), MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
 
         private void OnPrev()
         {
-            SetCurrentStep((string)currentStep.PreviousStep);
+            SetCurrentStep(currentStep.PreviousStep);
         }
 
         private void OnNext()
         {
-            SetCurrentStep((string)currentStep.NextStep);
+            SetCurrentStep(currentStep.NextStep);
         }
 
         /// <summary>
