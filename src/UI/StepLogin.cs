@@ -167,28 +167,28 @@ namespace TransferUtility.UI
             if (Wizard.NewLoginNeeded || (Wizard.TransferCMD == null))
             {
                 Wizard.TransferCMD = new TransferCommand(Wizard.InventorVersion, TU_LOG_FILE_NAME);
-                TransferCommand.Target dstDC, srcDC;
+                TransferCommand.Target dcTarget, rcTarget;
                 // When transferring to the desktop store, it is the destination and the server is
                 // the source. Otherwise the two roles are reversed.
                 if (Wizard.TransferToDC)
                 {
-                    dstDC = TransferCommand.Target.eDestination;
-                    srcDC = TransferCommand.Target.eSource;
+                    dcTarget = TransferCommand.Target.eDestination;
+                    rcTarget = TransferCommand.Target.eSource;
                 }
                 else
                 {
-                    dstDC = TransferCommand.Target.eSource;
-                    srcDC = TransferCommand.Target.eDestination;
+                    dcTarget = TransferCommand.Target.eSource;
+                    rcTarget = TransferCommand.Target.eDestination;
                 }
 
                 try
                 { 
-                    Wizard.TransferCMD.SignInDC(dstDC, Wizard.DCLocation);
+                    Wizard.TransferCMD.SignInDC(dcTarget, Wizard.DCLocation);
                     // The wait cursor covers only the server sign-in, which runs after the desktop
                     // sign-in.
                     Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
                     this.Wizard.btnNext.Enabled = false;
-                    Wizard.TransferCMD.SignInRC(srcDC, txtUserName.Text.Trim(), txtPassword.Text.Trim(), txtDatabase.Text.Trim(), txtServer.Text.Trim(), chkUseWA.Checked);
+                    Wizard.TransferCMD.SignInRC(rcTarget, txtUserName.Text.Trim(), txtPassword.Text.Trim(), txtDatabase.Text.Trim(), txtServer.Text.Trim(), chkUseWA.Checked);
                 }
                 catch (Exception ex)
                 {
