@@ -100,9 +100,9 @@ namespace TransferUtility.UI
         {
             Dictionary<string, LibraryInfo> libInfo = Wizard.TransferCMD.GetDestUserLibsInfo();
 
-            foreach (string displayName in libInfo.Keys)
+            foreach (string libName in libInfo.Keys)
             {
-                LibraryInfo lib = libInfo[displayName];
+                LibraryInfo lib = libInfo[libName];
                 ListViewItem item = new ListViewItem(lib.DisplayName);
                 item.Name = lib.LibraryName;
                 item.ToolTipText = lib.LibraryName;
@@ -124,17 +124,17 @@ namespace TransferUtility.UI
 
             // Check for name/guid conflicts.
             Dictionary<string, System.Guid> dictSourceLibNames = new Dictionary<string, System.Guid>();
-            // Keys are display names mapped to library IDs, the form the conflict check expects.
-            foreach (string displayName in libInfo.Keys)
-                dictSourceLibNames[displayName] = libInfo[displayName].LibraryId;
+            // Keys are library names mapped to library IDs, the form the conflict check expects.
+            foreach (string libName in libInfo.Keys)
+                dictSourceLibNames[libName] = libInfo[libName].LibraryId;
 
-            StringCollection scInSourceNoDest;
-            StringCollection scInDestNoSource;
-            Wizard.TransferCMD.GetConflictLibraries(dictSourceLibNames, out scInSourceNoDest, out scInDestNoSource);
+            StringCollection nameConflicts;
+            StringCollection guidConflicts;
+            Wizard.TransferCMD.GetConflictLibraries(dictSourceLibNames, out nameConflicts, out guidConflicts);
 
-            foreach (string displayName in libInfo.Keys)
+            foreach (string libName in libInfo.Keys)
             {
-                LibraryInfo lib = libInfo[displayName];
+                LibraryInfo lib = libInfo[libName];
                 // These libraries are never listed, so they can never be selected or transferred.
                 if (Wizard.TransferCMD.IsUnmigratedLegacyLibrary(lib.LibraryName))
                     continue;
@@ -142,10 +142,10 @@ namespace TransferUtility.UI
                 ListViewItem item = new ListViewItem(lib.DisplayName);
                 item.Name = lib.LibraryName;
                 item.ToolTipText = lib.LibraryName;
-                // A library is pre-checked only when its lowercased display name is in neither
+                // A library is pre-checked only when its lowercased library name is in neither
                 // conflict set, so the sets must hold lowercase names or every library would be
                 // pre-checked.
-                item.Checked = (!scInSourceNoDest.Contains(displayName.ToLower()) && !scInDestNoSource.Contains(displayName.ToLower()));
+                item.Checked = (!nameConflicts.Contains(libName.ToLower()) && !guidConflicts.Contains(libName.ToLower()));
                 lstSourceLibs.Items.Add(item);
             }
 
