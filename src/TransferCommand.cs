@@ -1009,12 +1009,12 @@ namespace TransferUtility
                                 {
                                     continue;
                                 }
-                                string sourceRev2 = GetRevFromClientRevAspect(destCliRevAspect, ASPECT_ATTR_CLIREV);
+                                string destCliRev = GetRevFromClientRevAspect(destCliRevAspect, ASPECT_ATTR_CLIREV);
                                 // The derived family is relinked only when the source revision it
                                 // recorded matches the ClientFamilyRevision of the source family
                                 // in the destination, ignoring case. Two empty values also count
                                 // as a match.
-                                if (string.Compare(sourceRev, sourceRev2, true) == 0)
+                                if (string.Compare(sourceRev, destCliRev, true) == 0)
                                 {
                                     // family source moniker family revision id
                                     Guid monikerFamRevId = m_setUtil.GetFamilyByGuid(destLib.Name, famInfo.SourceMoniker).RevisionId;
@@ -1192,8 +1192,7 @@ namespace TransferUtility
         {
             // Guid.ToString gives lowercase hex, and every entry in m_standardLibs is stored in
             // lowercase, so the lookup matches regardless of the case of the constants.
-            bool isStand = m_standardLibs.Contains(libGuid.ToString().ToLower());
-            return isStand;
+            return m_standardLibs.Contains(libGuid.ToString().ToLower());
         }
 
         /// <summary>
@@ -1426,7 +1425,6 @@ namespace TransferUtility
             StringBuilder strNameConflict=new StringBuilder(Environment.NewLine);
             StringBuilder strGuidConflict=new StringBuilder(Environment.NewLine);
             
-            string lineInfo = Environment.NewLine;
             foreach (string libName in selectedUserNames.Keys)
             {
                 if (nameConflicts.Count > 0 && nameConflicts.Contains(libName.ToLower()))
@@ -1434,7 +1432,7 @@ namespace TransferUtility
                     hasNameConflict = true;
                     strNameConflict.Append(string.Format("\"{0}\"", libName));
                     strNameConflict.Append(string.Format(" ({0}) ", selectedUserNames[libName]));
-                    strNameConflict.Append(lineInfo);
+                    strNameConflict.Append(Environment.NewLine);
                     // A library that clashes on both name and ID is listed once in
                     // conflictLibNames, in lowercase.
                     if (!conflictLibNames.Contains(libName.ToLower()))
@@ -1448,7 +1446,7 @@ namespace TransferUtility
                     hasGuidConflict = true;
                     strGuidConflict.Append(string.Format("\"{0}\"", libName));
                     strGuidConflict.Append(string.Format(" ({0}) ", selectedUserNames[libName]));
-                    strGuidConflict.Append(lineInfo);
+                    strGuidConflict.Append(Environment.NewLine);
                     if (!conflictLibNames.Contains(libName.ToLower()))
                     {
                         conflictLibNames.Add(libName.ToLower());
@@ -1637,16 +1635,16 @@ namespace TransferUtility
                 // Families sourced from standard libraries never make their library a parent.
                 if (family.FromSourceSpecified && !IsStandardLib(family.FromSource))
                 {
-                    foreach (string libNam in sourceUserLibGuids.Keys)
+                    foreach (string userLibName in sourceUserLibGuids.Keys)
                     {
                         //         from which child  and  parent guid
-                        if (sourceUserLibGuids[libNam].CompareTo(family.FromSource) == 0)
+                        if (sourceUserLibGuids[userLibName].CompareTo(family.FromSource) == 0)
                         {
                             // Each parent library is listed once, however many families come from
                             // it.
-                            if (!parentLibs.Contains(libNam))
+                            if (!parentLibs.Contains(userLibName))
                             {
-                                parentLibs.Add(libNam);
+                                parentLibs.Add(userLibName);
                             }
                         }
                     }
