@@ -148,7 +148,7 @@ namespace TransferUtility.UI
                 e.Cancel = false;
         }
 
-        private delegate void SetLabelTextDelegate(string str, int num1, int num2);
+        private delegate void SetLabelTextDelegate(string text, int current, int total);
         public void SetLibraryLabelText(string libName, int current, int total)
         {
             if (this.InvokeRequired)
@@ -247,7 +247,7 @@ namespace TransferUtility.UI
             set { m_canceled = value; }
         }
 
-        private delegate void InitProgressBarDelegate(int num);
+        private delegate void InitProgressBarDelegate(int families);
         public void InitProgressBar(int families)
         {
             if (this.InvokeRequired)
